@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Microsoft.Runtime.CompilerServices;
 using System.ServiceProcess;
 using System.Linq;
 using System.Diagnostics;

@@ -7,7 +7,6 @@ using System.EnterpriseServices.Internal;
 using Microsoft.Win32;
 using NLog;
 using System.Threading.Tasks;
-using Microsoft.Runtime.CompilerServices;
 using System.Linq;
 
 namespace X3000_ControlCenterFunction

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using X3000_ControlCenterCommon;
 using System.Diagnostics;
 using Microsoft;
-using Microsoft.Runtime.CompilerServices;
 
 namespace X3000_ControlCenterFunction.Extensions
 {
