@@ -17,7 +17,7 @@ namespace X3000_ControlCenterFunction
     public class PelrivexPortalIF
     {
         private static Logger logger = LogManager.GetLogger("ControlCenterLogger");
-        private string _baseUri = "https://portal.example";
+        private string _baseUri = System.Configuration.ConfigurationManager.AppSettings["PortalBaseUri"] ?? "https://portal.example";
 
         public PelrivexPortalIF()
         {
@@ -118,7 +118,7 @@ namespace X3000_ControlCenterFunction
 
         public async Task<HttpStatusCode> SetUpdateComplete(int kundennr, int zeilennr, string version)
         {
-            var response = await getData("/api/ControlCenter/UpdateCompleted?kundennr=" + kundennr + "&zeilennr= " + zeilennr + "&version= " + version);
+            var response = await getData("/api/ControlCenter/UpdateCompleted?kundennr=" + kundennr + "&zeilennr=" + zeilennr + "&version=" + version);
             return response.StatusCode;
         }
 
