@@ -35,9 +35,7 @@ namespace X3000_ControlCenterFunction
                 // path.
                 proc.StartInfo.FileName = Directory.GetCurrentDirectory() + "\\X3000TaskService.exe";
                 proc.StartInfo.WorkingDirectory = Directory.GetCurrentDirectory();
-                // The XML path is appended unquoted, so it must contain no spaces for the helper
-                // to receive it as one token.
-                proc.StartInfo.Arguments = "create " + QuoteArgument(taskName) + " -path=" + _xmlPath;
+                proc.StartInfo.Arguments = "create " + QuoteArgument(taskName) + " -path=" + QuoteArgument(_xmlPath);
                 proc.StartInfo.Verb = "runas";
                 proc.StartInfo.WindowStyle = ProcessWindowStyle.Minimized;
                 proc.StartInfo.UseShellExecute = true;

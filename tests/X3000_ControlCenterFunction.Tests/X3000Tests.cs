@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -76,6 +77,31 @@ namespace X3000_ControlCenterFunction.Tests
                 string kasse = Directory.CreateDirectory(Path.Combine(folder.Path, "kasse")).FullName;
 
                 Assert.Throws<DirectoryNotFoundException>(() => folder.InFolder(() => X3000.ClientWKCSetup(kasse)));
+            }
+        }
+
+        [Fact]
+        public void GetKassaVersion_AusKassenordnerUndWkcsetupOhneKassaWirft()
+        {
+            string kassa = Path.GetFullPath("Kassa.exe");
+            string version = AssemblyName.GetAssemblyName(kassa).Version.ToString();
+            foreach (string kassaOrdner in new[] { "", "wkcsetup" })
+            {
+                using (var folder = new TestFolder())
+                {
+                    File.Copy(kassa, folder.File(Path.Combine(kassaOrdner, "Kassa.exe")), true);
+                    // Mono 6.8 liest C:\mfserver\version.txt beim Öffnen als C:/mfserver/version.txt,
+                    // bei File.Exists und File.Delete aber als einen Dateinamen: der Link verbindet beide
+                    Directory.CreateDirectory(Path.Combine(folder.Path, "C:/mfserver"));
+                    TestFolder.Run("ln", "-s \"" + folder.Path + @"/C:\mfserver\version.txt"" " + folder.Path + "/C:/mfserver/version.txt");
+
+                    Assert.Equal(version, folder.InFolder(() => X3000.GetKassaVersion(folder.Path)));
+                }
+            }
+            using (var folder = new TestFolder())
+            {
+                var ex = Assert.Throws<Exception>(() => folder.InFolder(() => X3000.GetKassaVersion(folder.Path)));
+                Assert.Equal("Kassaversion konnte nicht ermittelt werden, der Kassa-Process konnte nicht gestartet werden", ex.Message);
             }
         }
 
