@@ -81,7 +81,7 @@ namespace X3000_ControlCenterFunction.Tests
         }
 
         [Fact]
-        public void GetKassaVersion_AusKassenordnerUndWkcsetupOhneKassaWirft()
+        public void GetKassaVersion_AusKassenordnerOderWkcsetup_OhneKassaWirft()
         {
             string kassa = Path.GetFullPath("Kassa.exe");
             string version = AssemblyName.GetAssemblyName(kassa).Version.ToString();
