@@ -97,9 +97,9 @@ namespace X3000_ControlCenterFunction
 
         public async Task<HttpStatusCode> GetKundenNr_ZeilenNr(string lizenzname)
         {
-            // An unescaped '&' would end the lizenzname parameter and start a new one. ':' is
-            // escaped as well; no other characters are encoded here.
-            HttpResponseMessage response = await getData("/api/ControlCenter/KundennrZeilennr?lizenzname=" + lizenzname.Replace("&", "%26").Replace(":", "%3A"));
+            // The whole lizenzname is escaped, so characters such as '&', '+', '#' or '%' reach
+            // the portal unchanged as part of this one parameter.
+            HttpResponseMessage response = await getData("/api/ControlCenter/KundennrZeilennr?lizenzname=" + Uri.EscapeDataString(lizenzname));
             if (response.IsSuccessStatusCode)
             {
                 Task<int[]> resultTask = response.Content.ReadAsAsync<int[]>();

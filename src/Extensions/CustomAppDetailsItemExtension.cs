@@ -34,6 +34,7 @@ namespace X3000_ControlCenterFunction.Extensions
                         // async method.
                         process.WaitForExit();
                     }
+                    process?.Dispose();
                     break;
                 case CustomApplicationType.Service:
                     // The 60 passed here is the timeout for the service to reach its new state.
@@ -52,10 +53,10 @@ namespace X3000_ControlCenterFunction.Extensions
                     FileInfo fileInfo = new FileInfo(item.FileName);
                     string name = fileInfo.Name;
                     // Process names carry no extension, so the part after the last dot is dropped;
-                    // a file name without a dot makes LastIndexOf return -1 and Remove throw.
+                    // a file name without a dot is taken as it is.
                     // Every running process with that name is killed, not only the one this entry
                     // started.
-                    Process.GetProcessesByName(name.Remove(name.LastIndexOf("."))).ToList().ForEach(p => p.Kill());
+                    Process.GetProcessesByName(Path.GetFileNameWithoutExtension(name)).ToList().ForEach(p => p.Kill());
                     break;
                 case CustomApplicationType.Service:
                     await ServiceManager.StopServiceAsync(item.ServiceName, 60);

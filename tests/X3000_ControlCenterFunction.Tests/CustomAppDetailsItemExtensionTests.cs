@@ -32,9 +32,15 @@ namespace X3000_ControlCenterFunction.Tests
                 File.Copy("/bin/sleep", worker);
                 var process = Process.Start(new ProcessStartInfo(worker, "60") { UseShellExecute = false });
 
+                string ohneEndung = Path.Combine(folder.Path, "Dienstprogramm");
+                File.Copy("/bin/sleep", ohneEndung);
+                var processOhneEndung = Process.Start(new ProcessStartInfo(ohneEndung, "60") { UseShellExecute = false });
+
                 await new CustomAppDetailsItem { Type = CustomApplicationType.File, FileName = worker }.Stop();
+                await new CustomAppDetailsItem { Type = CustomApplicationType.File, FileName = ohneEndung }.Stop();
 
                 Assert.True(process.WaitForExit(5000));
+                Assert.True(processOhneEndung.WaitForExit(5000));
             }
         }
 
