@@ -39,10 +39,10 @@ namespace X3000_ControlCenterFunction
                 // Sleeping on a pool thread keeps the caller's thread free. With maxWaitTime 5000
                 // the loop runs five times, about five seconds, and a value of zero or less skips
                 // the loop.
-                await Task.Factory.StartNew((Action) (() =>
+                await Task.Factory.StartNew(() =>
                 {
                     Thread.Sleep(1000);
-                }));
+                });
 
                 if (delbew(kassenverzeichnis, false))
                 {
