@@ -180,8 +180,7 @@ namespace X3000_ControlCenterFunction
                     // Ten seconds per request. When it runs out, HttpClient throws
                     // TaskCanceledException, which the first catch block handles.
                     httpClient.Timeout = new TimeSpan(0, 0, 0, 10, 0);
-                    HttpResponseMessage response = await httpClient.GetAsync(requestUri);
-                    return response;
+                    return await httpClient.GetAsync(requestUri);
                 }
             }
             catch (TaskCanceledException ex)
@@ -189,14 +188,12 @@ namespace X3000_ControlCenterFunction
                 logger.Error(ex, "GET Request failed");
                 // 999 is not a standard HTTP status. It lets callers tell a timeout apart from
                 // other failures, which come back as BadRequest.
-                var response = new HttpResponseMessage() { StatusCode = (HttpStatusCode)999 };
-                return response;
+                return new HttpResponseMessage() { StatusCode = (HttpStatusCode)999 };
             }
             catch (Exception ex)
             {
                 logger.Error(ex, "GET Request failed");
-                var response = new HttpResponseMessage() { StatusCode = System.Net.HttpStatusCode.BadRequest };
-                return response;
+                return new HttpResponseMessage() { StatusCode = System.Net.HttpStatusCode.BadRequest };
             }
         }
 
@@ -212,21 +209,18 @@ namespace X3000_ControlCenterFunction
                     httpClient.BaseAddress = new Uri(_baseUri);
                     httpClient.Timeout = new TimeSpan(0, 0, 0, 10, 0);
                     // The value is serialized as JSON by the formatting extensions.
-                    var responseMessage = await httpClient.PostAsJsonAsync(requestUri, value);
-                    return responseMessage;
+                    return await httpClient.PostAsJsonAsync(requestUri, value);
                 }
             }
             catch (TaskCanceledException ex)
             {
                 logger.Error(ex, "GET Request failed");
-                var response = new HttpResponseMessage() { StatusCode = (HttpStatusCode)999 };
-                return response;
+                return new HttpResponseMessage() { StatusCode = (HttpStatusCode)999 };
             }
             catch (Exception ex)
             {
                 logger.Error(ex, "POST Request failed");
-                var response = new HttpResponseMessage() { StatusCode = System.Net.HttpStatusCode.BadRequest };
-                return response;
+                return new HttpResponseMessage() { StatusCode = System.Net.HttpStatusCode.BadRequest };
             }
         }
 
