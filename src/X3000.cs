@@ -528,34 +528,34 @@ namespace X3000_ControlCenterFunction
                         // Rebuilds the resources folder tree under OrdermanSol by swapping the
                         // source prefix for the target prefix in each path. Folders come first so
                         // that the file copies below have somewhere to land.
-                        foreach (string allDirectoriesIni in Directory.GetDirectories(ordermanSolDirPath + @"\resources", "*", SearchOption.AllDirectories))
+                        foreach (string resourceDirectory in Directory.GetDirectories(ordermanSolDirPath + @"\resources", "*", SearchOption.AllDirectories))
                         {
                             try
                             {
-                                if (!Directory.Exists(allDirectoriesIni.Replace(ordermanSolDirPath + @"\resources", ordermanSolPath + @"\resources")))
+                                if (!Directory.Exists(resourceDirectory.Replace(ordermanSolDirPath + @"\resources", ordermanSolPath + @"\resources")))
                                 {
-                                    System.IO.Directory.CreateDirectory(allDirectoriesIni.Replace(ordermanSolDirPath + @"\resources", ordermanSolPath + @"\resources"));
+                                    System.IO.Directory.CreateDirectory(resourceDirectory.Replace(ordermanSolDirPath + @"\resources", ordermanSolPath + @"\resources"));
                                 }
                                 continue;
                             }
                             catch
                             {
-                                logger.Error(String.Format(@"Ordner {0} kann nicht in C:\kasseoff\OrdermanSol erzeugt werden", allDirectoriesIni));
+                                logger.Error(String.Format(@"Ordner {0} kann nicht in C:\kasseoff\OrdermanSol erzeugt werden", resourceDirectory));
                                 logger.Error("WKCSetup abgebrochen");
                                 return false;
                             }
                         }
 
-                        foreach (string allFilesIni in Directory.GetFiles(ordermanSolDirPath + @"\resources", "*.*", SearchOption.AllDirectories))
+                        foreach (string resourceFile in Directory.GetFiles(ordermanSolDirPath + @"\resources", "*.*", SearchOption.AllDirectories))
                         {
                             try
                             {
-                                System.IO.File.Copy(allFilesIni, allFilesIni.Replace(ordermanSolDirPath + @"\resources", ordermanSolPath + @"\resources"), true);
+                                System.IO.File.Copy(resourceFile, resourceFile.Replace(ordermanSolDirPath + @"\resources", ordermanSolPath + @"\resources"), true);
                                 continue;
                             }
                             catch
                             {
-                                logger.Error(String.Format(@"{0} kann nicht nach C:\kasseoff\OrdermanSol\ kopiert werden", allFilesIni));
+                                logger.Error(String.Format(@"{0} kann nicht nach C:\kasseoff\OrdermanSol\ kopiert werden", resourceFile));
                                 logger.Error("WKCSetup abgebrochen");
                                 return false;
                             }
