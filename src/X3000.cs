@@ -536,7 +536,6 @@ namespace X3000_ControlCenterFunction
                                 {
                                     System.IO.Directory.CreateDirectory(resourceDirectory.Replace(ordermanSolDirPath + @"\resources", ordermanSolPath + @"\resources"));
                                 }
-                                continue;
                             }
                             catch
                             {
@@ -551,7 +550,6 @@ namespace X3000_ControlCenterFunction
                             try
                             {
                                 System.IO.File.Copy(resourceFile, resourceFile.Replace(ordermanSolDirPath + @"\resources", ordermanSolPath + @"\resources"), true);
-                                continue;
                             }
                             catch
                             {
@@ -713,7 +711,6 @@ namespace X3000_ControlCenterFunction
                 {
                     System.IO.File.Copy(item, destadr + @"\" + System.IO.Path.GetFileName(item), true);
                     System.IO.File.Delete(item);
-                    continue;
                 }
                 catch (Exception ex)
                 {
@@ -740,7 +737,6 @@ namespace X3000_ControlCenterFunction
                 try
                 {
                     System.IO.File.Delete(item);
-                    continue;
                 }
                 catch
                 {
@@ -765,7 +761,6 @@ namespace X3000_ControlCenterFunction
                 try
                 {
                     System.IO.File.Copy(item, destadr + @"\" + System.IO.Path.GetFileName(item), true);
-                    continue;
                 }
                 catch (Exception ex)
                 {
