@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using X3000_ControlCenterCommon;
 using System.Diagnostics;
-using Microsoft;
 
 namespace X3000_ControlCenterFunction.Extensions
 {
